@@ -371,6 +371,7 @@ namespace Syrivia
 			this.m_btn_save_as.Size = new System.Drawing.Size(88, 23);
 			this.m_btn_save_as.TabIndex = 3;
 			this.m_btn_save_as.Text = "Save &As";
+			this.m_btn_save_as.Click += new System.EventHandler(this.m_btn_save_as_Click);
 			// 
 			// m_lab_assembly_name
 			// 
@@ -552,6 +553,7 @@ namespace Syrivia
 			this.AutoScaleBaseSize = new System.Drawing.Size(6, 14);
 			this.CancelButton = this.m_btn_close;
 			this.ClientSize = new System.Drawing.Size(402, 383);
+			this.ContextMenu = this.m_ctx_menu_poor_man_short_cut;
 			this.ControlBox = false;
 			this.Controls.Add(this.m_grpbox_lang);
 			this.Controls.Add(this.m_lab_input_help_string);
@@ -659,6 +661,20 @@ namespace Syrivia
 
 			// Saving all control help strings to local xml file.
 			EasyHelpString.ToXml();
+		}
+
+		private void m_btn_save_as_Click(object sender, System.EventArgs e)
+		{
+			save_current_help_str(m_curr_lower_lang_str);
+
+			SaveFileDialog d = new SaveFileDialog();
+			d.Filter = "Context Help Files(*.xml)|*.xml";
+
+			if (DialogResult.OK != d.ShowDialog())
+				return;
+
+			// Saving all control help strings to the file the user picked.
+			EasyHelpString.ToXml(d.FileName);
 		}
 
 		private void m_radio_en_CheckedChanged(object sender, System.EventArgs e)

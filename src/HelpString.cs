@@ -313,7 +313,14 @@ namespace Syrivia
             // As in the static constructor, the file goes beside the calling assembly, which here
             // is the assembly that calls ToXml.
             string full_xml_fname = System.IO.Path.Combine(System.IO.Path.GetDirectoryName((System.Reflection.Assembly.GetCallingAssembly().Location)), help_file);
+            ToXml(full_xml_fname);
+        }
 
+        /// <summary>
+        /// Saves all help strings to full_xml_fname, in the same layout as help.xml
+        /// </summary>
+        internal static void ToXml(string full_xml_fname)
+        {
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             System.Xml.XmlElement root = doc.CreateElement("HelpStr");
             doc.AppendChild(root);

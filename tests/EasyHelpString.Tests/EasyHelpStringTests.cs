@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using static Syrivia.Tests.Ui;
@@ -111,6 +112,34 @@ namespace Syrivia.Tests
                 File.WriteAllText(help_xml, original);
                 form.Hide();
             }
+        }
+
+        [Fact]
+        public void Ctrl_N_moves_the_editor_to_the_next_control()
+        {
+            StepForm form = new StepForm();
+            form.Show();
+            EditHelpString editor = ShiftF1(form.textBox1);
+            TextBox input = Find<TextBox>(editor, "m_txtbox_input_help_string");
+            object[] args = { Message.Create(input.Handle, 0x100 /*WM_KEYDOWN*/, (IntPtr)Keys.N, IntPtr.Zero), Keys.Control | Keys.N };
+            typeof(Control).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(input, args);
+
+            Assert.Equal("button1", Find<TextBox>(editor, "m_txtbox_control_name").Text);
+            Find<Button>(editor, "m_btn_close").PerformClick();
+            form.Hide();
+        }
+
+        [Fact]
+        public void ToXml_writes_a_chosen_file_that_FromXml_reads_back()
+        {
+            string file = Path.GetTempFileName();
+            EasyHelpString.assem_lower_name_VS_ArrayList_of_FormControl["saveas.dll"] = Table("saveas.dll", "F", "c1", "zh-cht", "saved as")["saveas.dll"];
+            EasyHelpString.ToXml(file);
+
+            Hashtable read = new Hashtable();
+            EasyHelpString.FromXml(file, read);
+            File.Delete(file);
+            Assert.Equal("saved as", HelpIn(read, "saveas.dll", "F", "c1", "zh-cht"));
         }
 
         [Fact]
