@@ -803,13 +803,13 @@ namespace Syrivia
 				// conflict.
 				if (frm_user.ShowDialog(this) != DialogResult.OK)
 					return;
-				else
-					tmp_ht = conflict;
 			}
 
 			// Really save user help string to the holder.
 			Hashtable restore;
 			EasyHelpString.merge_help_str(true, out restore, tmp_ht);
+			// Then each conflicting help string gets the text chosen in the dialog.
+			EasyHelpString.merge_help_str(true, out restore, conflict);
 
 			// update the help str that show in UI.
 			string user_help = 

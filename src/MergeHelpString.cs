@@ -527,7 +527,7 @@ namespace Syrivia {
                 if (useitem.Text != string.Empty) {
                     FormControl  my_form_help      = lvi.Tag as FormControl;
                     string assembly_lower_name     = lvi.SubItems[col_idx_assem_name].Text.ToLower();
-                    string control_lower_name      = lvi.SubItems[col_idx_ctrl_name].Text.ToLower();
+                    string control_lower_name      = lvi.SubItems[col_idx_ctrl_name].Text;
                     string lang_lower_name         = lvi.SubItems[col_idx_lang].Text.ToLower();
                     FormControl     ori_form_help  = my_form_help.find_name_matched(m_origin_help[assembly_lower_name.ToLower()] as ArrayList);
                     Debug.Assert(ori_form_help != null, "Not found ");
@@ -574,7 +574,7 @@ namespace Syrivia {
             ListViewItem lvi             = m_lstview_help_str.SelectedItems[0] as ListViewItem;
             FormControl my_form_help     = lvi.Tag as FormControl;
             string assembly_lower_name   = lvi.SubItems[col_idx_assem_name].Text.ToLower();
-            string control_lower_name    = lvi.SubItems[col_idx_ctrl_name].Text.ToLower();
+            string control_lower_name    = lvi.SubItems[col_idx_ctrl_name].Text;
             string lang_lower_name       = lvi.SubItems[col_idx_lang].Text.ToLower();
             string text                  = (sender as TextBox).Text;
             Hashtable use_me             = null;
@@ -586,8 +586,8 @@ namespace Syrivia {
                 use_me                   = my_form_help.ControlName_VS_Lang_Help[control_lower_name] as Hashtable;
                 lvi.SubItems[col_idx_help_others].Text = text;
             }
-            // Control and language keys are lowercased here, so the tables are expected to use
-            // lowercase keys.
+            // Language keys are lowercased here; control names are looked up as they are, since
+            // the tables keep each control's Name unchanged.
             use_me[lang_lower_name]      = text;
         }
 

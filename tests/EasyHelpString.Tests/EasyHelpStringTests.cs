@@ -180,6 +180,47 @@ namespace Syrivia.Tests
             Assert.Equal("new assembly", HelpIn(table, "newassem.dll", "H", "c3", "en"));
         }
 
+        static MergeHelpString ShowMergeDialog(Hashtable origin, Hashtable conflict)
+        {
+            MergeHelpString dialog = new MergeHelpString();
+            dialog.set_conflict(origin, conflict);
+            dialog.Show();
+            return dialog;
+        }
+
+        [Fact]
+        public void Merge_dialog_all_use_mine_then_OK_holds_the_local_text()
+        {
+            Hashtable origin = Table(Assem, "F", "textBox1", "en", "mine");
+            Hashtable conflict = Table(Assem, "F", "textBox1", "en", "theirs");
+            using (MergeHelpString dialog = ShowMergeDialog(origin, conflict))
+            {
+                Find<RadioButton>(dialog, "m_radio_all_use_mine").Checked = true;
+                Find<Button>(dialog, "m_btn_ok").PerformClick();
+            }
+            Assert.Equal("mine", HelpIn(conflict, Assem, "F", "textBox1", "en"));
+            Assert.Equal("mine", HelpIn(origin, Assem, "F", "textBox1", "en"));
+        }
+
+        [Fact]
+        public void Text_typed_into_the_merge_dialog_lands_in_its_table_and_row()
+        {
+            Hashtable origin = Table(Assem, "F", "textBox1", "en", "mine");
+            Hashtable conflict = Table(Assem, "F", "textBox1", "en", "theirs");
+            using (MergeHelpString dialog = ShowMergeDialog(origin, conflict))
+            {
+                ListViewItem row = Find<ListView>(dialog, "m_lstview_help_str").Items[0];
+                Assert.Equal("theirs", Find<TextBox>(dialog, "m_txtbox_conflict").Text);
+                Find<TextBox>(dialog, "m_txtbox_conflict").Text = "edited theirs";
+                Find<TextBox>(dialog, "m_txtbox_ori").Text = "edited mine";
+
+                Assert.Equal("edited theirs", HelpIn(conflict, Assem, "F", "textBox1", "en"));
+                Assert.Equal("edited theirs", row.SubItems[7].Text);
+                Assert.Equal("edited mine", row.SubItems[5].Text);
+                Assert.Equal("mine", HelpIn(origin, Assem, "F", "textBox1", "en"));
+            }
+        }
+
         [Fact]
         public void Combo_drop_down_fits_its_longest_item_and_never_narrows_the_box()
         {
