@@ -69,6 +69,7 @@ namespace Syrivia.Tests
             Assert.Equal("textBox1", Find<TextBox>(editor, "m_txtbox_control_name").Text);
             Assert.Equal("Syrivia.Tests.EditForm", Find<TextBox>(editor, "m_txtbox_class_name").Text);
 
+            Find<RadioButton>(editor, "m_radio_en").Checked = true;
             TextBox input = Find<TextBox>(editor, "m_txtbox_input_help_string");
             input.Text = "typed in en";
             Find<RadioButton>(editor, "m_radio_zh_chs").Checked = true;
