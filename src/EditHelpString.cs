@@ -659,8 +659,16 @@ namespace Syrivia
 		{
 			save_current_help_str(m_curr_lower_lang_str);
 
-			// Saving all control help strings to local xml file.
-			EasyHelpString.ToXml();
+			// Saving all control help strings to local xml file. A failure is shown, not passed
+			// over.
+			try
+			{
+				EasyHelpString.ToXml();
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
 		}
 
 		private void m_btn_save_as_Click(object sender, System.EventArgs e)
@@ -674,7 +682,14 @@ namespace Syrivia
 				return;
 
 			// Saving all control help strings to the file the user picked.
-			EasyHelpString.ToXml(d.FileName);
+			try
+			{
+				EasyHelpString.ToXml(d.FileName);
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
 		}
 
 		private void m_radio_en_CheckedChanged(object sender, System.EventArgs e)
@@ -800,8 +815,10 @@ namespace Syrivia
 				frm_user.set_conflict(EasyHelpString.assem_lower_name_VS_ArrayList_of_FormControl, conflict);
 
 				// Cancelling the dialog abandons the whole merge, including entries that did not
-				// conflict.
-				if (frm_user.ShowDialog(this) != DialogResult.OK)
+				// conflict. The dialog is disposed either way; the chosen texts stay in 'conflict'.
+				DialogResult result = frm_user.ShowDialog(this);
+				frm_user.Dispose();
+				if (result != DialogResult.OK)
 					return;
 			}
 

@@ -435,6 +435,9 @@ namespace Syrivia
             {
                 Console.WriteLine("HERE Exception" + ex.ToString());
                 System.Diagnostics.Debug.Assert(false, "Temp file: " + write_to_file + Environment.NewLine + ex.ToString());
+                // The failure goes on to the caller, so a help file that was not saved is not taken
+                // for saved.
+                throw;
             }
             finally
             {

@@ -42,6 +42,7 @@ namespace Syrivia {
 
         Hashtable m_origin_help = null;
         Hashtable m_conflict    = null;
+        Hashtable m_rows        = null;
         bool      b_click_use_ori_col_before_change_idx = false;
         bool      b_click_use_con_col_before_change_idx = false;
         ColumnHeader m_ori_use_me_col = null;
@@ -82,6 +83,9 @@ namespace Syrivia {
             // changed in place by the text boxes and by OK.
             m_origin_help = duplicate_hash(origin_help);
             m_conflict    = conflict;
+            // Each row is kept by its assembly, form, control and language, so a row shown again
+            // after the combo boxes change keeps its Use choice.
+            m_rows        = new Hashtable();
 
           m_combox_assembly.BeginUpdate();
           m_combox_assembly.Items.Clear();
@@ -413,6 +417,11 @@ namespace Syrivia {
                             // The Tag holds the conflict FormControl; the origin counterpart is
                             // found again by name whenever it is needed.
                             item.Tag = my_form_help;
+                            // A row shown before is shown again as it was left, with its Use choice.
+                            string row_key = full_assem_name + "|" + my_form_help.FullFormName + "|" + de_ctrl.Key + "|" + lang;
+                            if (m_rows.Contains(row_key))
+                                item = m_rows[row_key] as ListViewItem;
+                            m_rows[row_key] = item;
                             m_lstview_help_str.Items.Add(item);
                         }
                     }
@@ -522,7 +531,8 @@ namespace Syrivia {
         }
 
         private void m_btn_ok_Click(object sender, System.EventArgs e) {
-            foreach (ListViewItem lvi in m_lstview_help_str.Items) {
+            // Every row is applied, also those the combo boxes hide at the moment.
+            foreach (ListViewItem lvi in m_rows.Values) {
                 ListViewItem.ListViewSubItem useitem = lvi.SubItems[col_idx_use_mine];
                 if (useitem.Text != string.Empty) {
                     FormControl  my_form_help      = lvi.Tag as FormControl;
@@ -615,11 +625,11 @@ namespace Syrivia {
                 m_is_all = is_all;
                 if (is_all)
                     return;
-                // BinarySearch needs the same comparer the list was sorted with. A miss returns a
-                // negative index, and the indexer below would then throw.
+                // BinarySearch needs the same comparer the list was sorted with. A miss, an assembly
+                // not loaded, returns a negative index and keeps the lowercased name.
                 int idx = s_arrList_assem_fnames.BinarySearch(lower_assem_fname_only, CaseInsensitiveComparer.Default);
                 Debug.Assert(idx > -1, string.Format("Failed to find assembly {0}", lower_assem_fname_only));
-                m_fs_assem_fname = s_arrList_assem_fnames[idx] as string;
+                m_fs_assem_fname = idx > -1 ? s_arrList_assem_fnames[idx] as string : lower_assem_fname_only;
             }
 
             public override string ToString() {
@@ -632,7 +642,7 @@ namespace Syrivia {
             public static string GetFileName(string assem_lcase_name) {
                 int idx = s_arrList_assem_fnames.BinarySearch(assem_lcase_name, CaseInsensitiveComparer.Default);
                 Debug.Assert(idx > -1, string.Format("Failed to find assembly {0}", assem_lcase_name));
-                return s_arrList_assem_fnames[idx] as string;
+                return idx > -1 ? s_arrList_assem_fnames[idx] as string : assem_lcase_name;
             }
         }
     }

@@ -141,6 +141,7 @@ namespace Syrivia.Tests
             EasyHelpString.FromXml(file, read);
             File.Delete(file);
             Assert.Equal("saved as", HelpIn(read, "saveas.dll", "F", "c1", "zh-cht"));
+            Assert.ThrowsAny<IOException>(() => EasyHelpString.ToXml(Path.Combine(file, "help.xml")));
         }
 
         [Fact]
@@ -193,13 +194,19 @@ namespace Syrivia.Tests
         public void Merge_dialog_all_use_mine_then_OK_holds_the_local_text()
         {
             Hashtable origin = Table(Assem, "F", "textBox1", "en", "mine");
+            origin["notloaded.dll"] = Table("notloaded.dll", "G", "c", "en", "mine too")["notloaded.dll"];
             Hashtable conflict = Table(Assem, "F", "textBox1", "en", "theirs");
+            conflict["notloaded.dll"] = Table("notloaded.dll", "G", "c", "en", "theirs too")["notloaded.dll"];
             using (MergeHelpString dialog = ShowMergeDialog(origin, conflict))
             {
                 Find<RadioButton>(dialog, "m_radio_all_use_mine").Checked = true;
+                // One assembly shown: its row is built again, the other's row is hidden. The second
+                // assembly is not loaded in this process.
+                Find<ComboBox>(dialog, "m_combox_assembly").SelectedIndex = 1;
                 Find<Button>(dialog, "m_btn_ok").PerformClick();
             }
             Assert.Equal("mine", HelpIn(conflict, Assem, "F", "textBox1", "en"));
+            Assert.Equal("mine too", HelpIn(conflict, "notloaded.dll", "G", "c", "en"));
             Assert.Equal("mine", HelpIn(origin, Assem, "F", "textBox1", "en"));
         }
 
