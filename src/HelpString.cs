@@ -503,26 +503,26 @@ namespace Syrivia
                         }
                         else
                         {
-                            foreach (System.Collections.DictionaryEntry c_h in form.ControlName_VS_Lang_Help)
+                            foreach (System.Collections.DictionaryEntry control_pair in form.ControlName_VS_Lang_Help)
                             {
-                                string control_name = c_h.Key as string;
-                                Hashtable dhelp = c_h.Value as Hashtable;
+                                string control_name = control_pair.Key as string;
+                                Hashtable lang_vs_help = control_pair.Value as Hashtable;
 
                                 if (!form_dst.ControlName_VS_Lang_Help.ContainsKey(control_name))
                                 {
                                     if (merge)
-                                        form_dst.ControlName_VS_Lang_Help[control_name] = dhelp;
+                                        form_dst.ControlName_VS_Lang_Help[control_name] = lang_vs_help;
                                 }
                                 else
                                 {
-                                    Hashtable hdst = form_dst.ControlName_VS_Lang_Help[control_name] as Hashtable;
-                                    foreach (System.Collections.DictionaryEntry re in dhelp)
+                                    Hashtable lang_vs_help_dst = form_dst.ControlName_VS_Lang_Help[control_name] as Hashtable;
+                                    foreach (System.Collections.DictionaryEntry lang_pair in lang_vs_help)
                                         if (merge)
-                                            hdst[re.Key] = re.Value;
+                                            lang_vs_help_dst[lang_pair.Key] = lang_pair.Value;
                                         else
                                         {
-                                            string help = hdst[re.Key] as string;
-                                            string help_add = re.Value as string;
+                                            string help = lang_vs_help_dst[lang_pair.Key] as string;
+                                            string help_add = lang_pair.Value as string;
                                             // A difference counts as a conflict only when the
                                             // local text is not empty; a local gap is not
                                             // reported. The stored value is the incoming text from
@@ -531,17 +531,17 @@ namespace Syrivia
                                                 continue;
                                             if (!conflict.ContainsKey(lower_name))
                                                 conflict[lower_name] = new ArrayList();
-                                            ArrayList cfsta = conflict[lower_name] as ArrayList;
-                                            FormControl diferr = form.find_name_matched(cfsta);
-                                            if (diferr == null)
+                                            ArrayList conflict_forms = conflict[lower_name] as ArrayList;
+                                            FormControl form_conflict = form.find_name_matched(conflict_forms);
+                                            if (form_conflict == null)
                                             {
-                                                diferr = new FormControl(form.FullFormName);
-                                                cfsta.Add(diferr);
+                                                form_conflict = new FormControl(form.FullFormName);
+                                                conflict_forms.Add(form_conflict);
                                             }
-                                            if (!diferr.ControlName_VS_Lang_Help.ContainsKey(control_name))
-                                                diferr.ControlName_VS_Lang_Help[control_name] = new Hashtable();
-                                            Hashtable hdferr = diferr.ControlName_VS_Lang_Help[control_name] as Hashtable;
-                                            hdferr[re.Key] = re.Value;
+                                            if (!form_conflict.ControlName_VS_Lang_Help.ContainsKey(control_name))
+                                                form_conflict.ControlName_VS_Lang_Help[control_name] = new Hashtable();
+                                            Hashtable lang_vs_help_conflict = form_conflict.ControlName_VS_Lang_Help[control_name] as Hashtable;
+                                            lang_vs_help_conflict[lang_pair.Key] = lang_pair.Value;
                                         }
                                 }
                             }
