@@ -156,21 +156,14 @@ namespace Syrivia
 			{
 				// set position for the first time
 				
-				Point pt1 = new Point(control.Left, control.Top);
-				Point pt2 = new Point(control.Right, control.Top);
-				Point pt3 = new Point(control.Left, control.Bottom);
-				Point pt4 = new Point(control.Right, control.Bottom);
+				Point top_right = new Point(control.Right, control.Top);
 				if (control.Parent != null) 
 				{
-					pt1 = control.Parent.PointToScreen(pt1);
-					pt2 = control.Parent.PointToScreen(pt2);
-					pt3 = control.Parent.PointToScreen(pt3);
-					pt4 = control.Parent.PointToScreen(pt4);
+					top_right = control.Parent.PointToScreen(top_right);
 				}
 				
-				// The window opens at the control's top-right corner in screen coordinates; the
-				// other three corners are worked out but never used.
-				Location = pt2;
+				// The window opens at the control's top-right corner in screen coordinates.
+				Location = top_right;
 
 			}
 			
@@ -718,7 +711,6 @@ namespace Syrivia
 			// Strips the mnemonic marker, so "zh-CH&S" becomes "zh-chs" and "&en" becomes "en";
 			// this result is the key that cached help strings are stored under.
 			a_lower_lang_str = Regex.Replace(a_lower_lang_str, "&","");
-			a_lower_lang_str	= Regex.Replace(a_lower_lang_str, "&","");
 			Debug.Assert(a_lower_lang_str == "en" || 
 						 a_lower_lang_str == "zh-chs" || 
 						 a_lower_lang_str == "zh-cht", 

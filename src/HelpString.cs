@@ -646,11 +646,7 @@ namespace Syrivia
         internal void SetHelpStr(string control_name, string langString, string helpString)
         {
             /*avoid NullRef check*/
-            object[] all_of_them = new object[3];
-            all_of_them[0] = control_name;
-            all_of_them[1] = langString;
-            all_of_them[2] = helpString;
-            DefensiveNullChecking(all_of_them);
+            DefensiveNullChecking(control_name, langString, helpString);
 
             // An empty help string removes only that language's entry; the control's table stays
             // even when left empty.
@@ -668,10 +664,7 @@ namespace Syrivia
         /// </summary>
         internal string GetHelpStr(string control_name, string langString)
         {
-            object[] all_of_them = new object[2];
-            all_of_them[0] = control_name;
-            all_of_them[1] = langString;
-            DefensiveNullChecking(all_of_them);
+            DefensiveNullChecking(control_name, langString);
 
             if (!m_control_name_VS_lang_help.ContainsKey(control_name))
                 return null;

@@ -119,7 +119,7 @@ namespace Syrivia {
                 new_hash[assem_name] = arrFormControl;
                 foreach (FormControl formcontrol in (origin_help[assem_name] as ArrayList)) {
                     FormControl new_formcontrol = new FormControl(formcontrol.FullFormName);
-                    foreach (DictionaryEntry de in formcontrol.ControlName_VS_Lang_Help as Hashtable) {
+                    foreach (DictionaryEntry de in formcontrol.ControlName_VS_Lang_Help) {
                         Hashtable vs = new Hashtable();
                         foreach (DictionaryEntry vspair in de.Value as Hashtable) {
                             vs[vspair.Key] = vspair.Value;
@@ -484,7 +484,7 @@ namespace Syrivia {
                 return;
             ListViewItem lvi_cur = null;
             if (m_lstview_help_str.SelectedItems.Count > 0)
-                lvi_cur = m_lstview_help_str.SelectedItems[0] as ListViewItem;
+                lvi_cur = m_lstview_help_str.SelectedItems[0];
 
             // select new
             int pos_x = 0;
@@ -539,7 +539,7 @@ namespace Syrivia {
                     string assembly_lower_name     = lvi.SubItems[col_idx_assem_name].Text.ToLower();
                     string control_lower_name      = lvi.SubItems[col_idx_ctrl_name].Text;
                     string lang_lower_name         = lvi.SubItems[col_idx_lang].Text.ToLower();
-                    FormControl     ori_form_help  = my_form_help.find_name_matched(m_origin_help[assembly_lower_name.ToLower()] as ArrayList);
+                    FormControl     ori_form_help  = my_form_help.find_name_matched(m_origin_help[assembly_lower_name] as ArrayList);
                     Debug.Assert(ori_form_help != null, "Not found ");
                     Hashtable       my_vs          = ori_form_help.ControlName_VS_Lang_Help[control_lower_name] as Hashtable;
                     Hashtable       ori_vs         = my_form_help.ControlName_VS_Lang_Help[control_lower_name] as Hashtable;
@@ -581,7 +581,7 @@ namespace Syrivia {
             bool b_ori = sender == m_txtbox_ori;
 
             Debug.Assert(m_lstview_help_str.Items.Count > 0);
-            ListViewItem lvi             = m_lstview_help_str.SelectedItems[0] as ListViewItem;
+            ListViewItem lvi             = m_lstview_help_str.SelectedItems[0];
             FormControl my_form_help     = lvi.Tag as FormControl;
             string assembly_lower_name   = lvi.SubItems[col_idx_assem_name].Text.ToLower();
             string control_lower_name    = lvi.SubItems[col_idx_ctrl_name].Text;
@@ -589,7 +589,7 @@ namespace Syrivia {
             string text                  = (sender as TextBox).Text;
             Hashtable use_me             = null;
             if (b_ori) {
-                FormControl ori_form_help  = my_form_help.find_name_matched(m_origin_help[assembly_lower_name.ToLower()] as ArrayList);
+                FormControl ori_form_help  = my_form_help.find_name_matched(m_origin_help[assembly_lower_name] as ArrayList);
                 use_me                     = ori_form_help.ControlName_VS_Lang_Help[control_lower_name] as Hashtable;
                 lvi.SubItems[col_idx_help_mine].Text = text;
             } else {                              
