@@ -48,7 +48,7 @@ namespace Syrivia
 		private System.Windows.Forms.ContextMenu m_ctx_menu_poor_man_short_cut;
 		private System.Windows.Forms.MenuItem ctx_menu_prev_ctrl;
 		private System.Windows.Forms.MenuItem ctx_menu_next_ctrl;
-		private System.Windows.Forms.MenuItem ctx_menu_lange_enl;
+		private System.Windows.Forms.MenuItem ctx_menu_lang_en;
 		private System.Windows.Forms.MenuItem ctx_menu_lang_zh_chs;
 		private System.Windows.Forms.MenuItem ctx_menu_lang_zh_cht;
 		/// <summary>
@@ -280,7 +280,7 @@ namespace Syrivia
 			this.m_ctx_menu_poor_man_short_cut = new System.Windows.Forms.ContextMenu();
 			this.ctx_menu_prev_ctrl = new System.Windows.Forms.MenuItem();
 			this.ctx_menu_next_ctrl = new System.Windows.Forms.MenuItem();
-			this.ctx_menu_lange_enl = new System.Windows.Forms.MenuItem();
+			this.ctx_menu_lang_en = new System.Windows.Forms.MenuItem();
 			this.ctx_menu_lang_zh_chs = new System.Windows.Forms.MenuItem();
 			this.ctx_menu_lang_zh_cht = new System.Windows.Forms.MenuItem();
 			this.m_grpbox_lang.SuspendLayout();
@@ -502,7 +502,7 @@ namespace Syrivia
 			this.m_ctx_menu_poor_man_short_cut.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																										   this.ctx_menu_prev_ctrl,
 																										   this.ctx_menu_next_ctrl,
-																										   this.ctx_menu_lange_enl,
+																										   this.ctx_menu_lang_en,
 																										   this.ctx_menu_lang_zh_chs,
 																										   this.ctx_menu_lang_zh_cht});
 			// 
@@ -520,12 +520,12 @@ namespace Syrivia
 			this.ctx_menu_next_ctrl.Text = "Next Control";
 			this.ctx_menu_next_ctrl.Click += new System.EventHandler(this.ctx_menu_prev_ctrl_Click);
 			// 
-			// ctx_menu_lange_enl
+			// ctx_menu_lang_en
 			// 
-			this.ctx_menu_lange_enl.Index = 2;
-			this.ctx_menu_lange_enl.Shortcut = System.Windows.Forms.Shortcut.Ctrl1;
-			this.ctx_menu_lange_enl.Text = "English Language";
-			this.ctx_menu_lange_enl.Click += new System.EventHandler(this.ctx_menu_prev_ctrl_Click);
+			this.ctx_menu_lang_en.Index = 2;
+			this.ctx_menu_lang_en.Shortcut = System.Windows.Forms.Shortcut.Ctrl1;
+			this.ctx_menu_lang_en.Text = "English Language";
+			this.ctx_menu_lang_en.Click += new System.EventHandler(this.ctx_menu_prev_ctrl_Click);
 			// 
 			// ctx_menu_lang_zh_chs
 			// 
@@ -626,7 +626,7 @@ namespace Syrivia
 			save_current_help_str(m_curr_lower_lang_str);
 
 			// Walks up to the topmost owner but does nothing with it.
-			for (Form btn = this.Owner; btn != null && btn.Owner != null; btn = btn.Owner)
+			for (Form form = this.Owner; form != null && form.Owner != null; form = form.Owner)
 			{
 			}
 
@@ -838,8 +838,7 @@ namespace Syrivia
 			if(e.Button == MouseButtons.Left)
 			{
 				Native.ReleaseCapture();
-				// WM_NCLBUTTONDOWN on HTCAPTION
-				Native.SendMessage(this.Handle, 0xA1, 2, 0);
+				Native.SendMessage(this.Handle, Native.WM_NCLBUTTONDOWN, Native.HTCAPTION, 0);
 			}
 		}
 
@@ -851,7 +850,7 @@ namespace Syrivia
 			if (menu_VS_radio_lang == null)
 			{
 				menu_VS_radio_lang = new Hashtable();
-				menu_VS_radio_lang[ctx_menu_lange_enl] = m_radio_en;
+				menu_VS_radio_lang[ctx_menu_lang_en] = m_radio_en;
 				menu_VS_radio_lang[ctx_menu_lang_zh_chs] = m_radio_zh_chs;
 				menu_VS_radio_lang[ctx_menu_lang_zh_cht] = m_radio_zh_cht;
 			}
