@@ -385,40 +385,40 @@ namespace Syrivia {
           m_lstview_help_str.Items.Clear();
           try {
             foreach (DictionaryEntry de_assem_form in conflict_to_render){
-                string full_assem_name = de_assem_form.Key as string;
-                foreach (FormControl my_form_help in (de_assem_form.Value as ArrayList)) {
+                string assembly_lower_name = de_assem_form.Key as string;
+                foreach (FormControl con_form_help in (de_assem_form.Value as ArrayList)) {
 
-                    FormControl ori_form_help = my_form_help.find_name_matched(m_origin_help[full_assem_name] as ArrayList);
+                    FormControl ori_form_help = con_form_help.find_name_matched(m_origin_help[assembly_lower_name] as ArrayList);
                     Debug.Assert(ori_form_help != null, "Not found counter part");
 
-                    Hashtable my_ControlName_VS_Lang_Help = my_form_help.ControlName_VS_Lang_Help;
+                    Hashtable con_ControlName_VS_Lang_Help = con_form_help.ControlName_VS_Lang_Help;
                     Hashtable ori_ControlName_VS_Lang_Help = ori_form_help.ControlName_VS_Lang_Help;
 
                     // Rows come from the controls and languages of the conflict entry; a language
                     // found only in the origin copy gets no row. The origin copy supplies the Mine
                     // column for the same key.
-                    foreach (DictionaryEntry de_ctrl in my_ControlName_VS_Lang_Help) {
-                        Hashtable ori_vs = de_ctrl.Value as Hashtable;
-                        Hashtable my_vs  = ori_ControlName_VS_Lang_Help[de_ctrl.Key] as Hashtable;
+                    foreach (DictionaryEntry de_ctrl in con_ControlName_VS_Lang_Help) {
+                        Hashtable con_vs = de_ctrl.Value as Hashtable;
+                        Hashtable ori_vs = ori_ControlName_VS_Lang_Help[de_ctrl.Key] as Hashtable;
 
-                        foreach (DictionaryEntry de in ori_vs) {
+                        foreach (DictionaryEntry de in con_vs) {
                             string lang = de.Key as string;
                             // New rows default to Others, matching the All use others radio, which
                             // starts checked.
                             ListViewItem item = new ListViewItem(new string[] { 
-                                Assembly_Item.GetFileName(full_assem_name),
-                                my_form_help.FullFormName,
+                                Assembly_Item.GetFileName(assembly_lower_name),
+                                con_form_help.FullFormName,
                                 de_ctrl.Key as string,
                                 lang,
                                 "",
-                                my_vs[lang] as string,
+                                ori_vs[lang] as string,
                                 c_checked_symbol,
                                 de.Value as string});
                             // The Tag holds the conflict FormControl; the origin counterpart is
                             // found again by name whenever it is needed.
-                            item.Tag = my_form_help;
+                            item.Tag = con_form_help;
                             // A row shown before is shown again as it was left, with its Use choice.
-                            string row_key = full_assem_name + "|" + my_form_help.FullFormName + "|" + de_ctrl.Key + "|" + lang;
+                            string row_key = assembly_lower_name + "|" + con_form_help.FullFormName + "|" + de_ctrl.Key + "|" + lang;
                             if (m_rows.Contains(row_key))
                                 item = m_rows[row_key] as ListViewItem;
                             m_rows[row_key] = item;
@@ -440,8 +440,8 @@ namespace Syrivia {
             // With no selection, both boxes are cleared and disabled, so no edit can target a
             // missing row.
             if (m_lstview_help_str.SelectedItems.Count < 1) {
-                set_text_withoug_TextChanged(m_txtbox_conflict, string.Empty);
-                set_text_withoug_TextChanged(m_txtbox_ori, string.Empty);
+                set_text_without_TextChanged(m_txtbox_conflict, string.Empty);
+                set_text_without_TextChanged(m_txtbox_ori, string.Empty);
                 m_txtbox_conflict.Enabled  = m_txtbox_ori.Enabled = false;
             } else {
                 m_txtbox_conflict.Enabled  = m_txtbox_ori.Enabled = true;
@@ -449,18 +449,18 @@ namespace Syrivia {
                 Debug.Assert(lvi != null, "");
                 // The Mine box is blanked first, so a lookup that throws below leaves no stale
                 // text from the previous row.
-                set_text_withoug_TextChanged(m_txtbox_ori, string.Empty);
+                set_text_without_TextChanged(m_txtbox_ori, string.Empty);
 
                 string lang                  = lvi.SubItems[col_idx_lang].Text;
                 Debug.Assert(lang != null && lang.Length > 0, "");
                 string ctrl_name             = lvi.SubItems[col_idx_ctrl_name].Text;
                 string assem_name            = lvi.SubItems[col_idx_assem_name].Text.ToLower();
-                FormControl my_form_help     = lvi.Tag as FormControl;
-                FormControl ori_form_help    = my_form_help.find_name_matched(m_origin_help[assem_name] as ArrayList);
-                Hashtable   my_vs            = my_form_help.ControlName_VS_Lang_Help[ctrl_name] as Hashtable;
+                FormControl con_form_help    = lvi.Tag as FormControl;
+                FormControl ori_form_help    = con_form_help.find_name_matched(m_origin_help[assem_name] as ArrayList);
+                Hashtable   con_vs           = con_form_help.ControlName_VS_Lang_Help[ctrl_name] as Hashtable;
                 Hashtable   ori_vs           = ori_form_help.ControlName_VS_Lang_Help[ctrl_name] as Hashtable;
-                set_text_withoug_TextChanged(m_txtbox_conflict, my_vs[lang] as string);
-                set_text_withoug_TextChanged(m_txtbox_ori, ori_vs[lang] as string);               
+                set_text_without_TextChanged(m_txtbox_conflict, con_vs[lang] as string);
+                set_text_without_TextChanged(m_txtbox_ori, ori_vs[lang] as string);               
             }
         }
 
@@ -468,7 +468,7 @@ namespace Syrivia {
         /// Programmatic text changes set a guard flag so the TextChanged handler does not write
         /// them back into the tables. The finally clears the flag even if setting Text throws.
         /// </summary>
-        private void set_text_withoug_TextChanged(TextBox txtbox, string text) {
+        private void set_text_without_TextChanged(TextBox txtbox, string text) {
             try {
                 change_by_lst_view = true;
                 txtbox.Text = text;
@@ -535,20 +535,20 @@ namespace Syrivia {
             foreach (ListViewItem lvi in m_rows.Values) {
                 ListViewItem.ListViewSubItem useitem = lvi.SubItems[col_idx_use_mine];
                 if (useitem.Text != string.Empty) {
-                    FormControl  my_form_help      = lvi.Tag as FormControl;
+                    FormControl  con_form_help     = lvi.Tag as FormControl;
                     string assembly_lower_name     = lvi.SubItems[col_idx_assem_name].Text.ToLower();
-                    string control_lower_name      = lvi.SubItems[col_idx_ctrl_name].Text;
+                    string control_name            = lvi.SubItems[col_idx_ctrl_name].Text;
                     string lang_lower_name         = lvi.SubItems[col_idx_lang].Text.ToLower();
-                    FormControl     ori_form_help  = my_form_help.find_name_matched(m_origin_help[assembly_lower_name] as ArrayList);
+                    FormControl     ori_form_help  = con_form_help.find_name_matched(m_origin_help[assembly_lower_name] as ArrayList);
                     Debug.Assert(ori_form_help != null, "Not found ");
-                    Hashtable       my_vs          = ori_form_help.ControlName_VS_Lang_Help[control_lower_name] as Hashtable;
-                    Hashtable       ori_vs         = my_form_help.ControlName_VS_Lang_Help[control_lower_name] as Hashtable;
+                    Hashtable       ori_vs         = ori_form_help.ControlName_VS_Lang_Help[control_name] as Hashtable;
+                    Hashtable       con_vs         = con_form_help.ControlName_VS_Lang_Help[control_name] as Hashtable;
 
                     // A row whose Mine column holds the check mark gets the text from the origin
                     // copy written into the conflict table; rows left on Others keep the conflict
                     // text. After OK the conflict table therefore holds the chosen text for every
                     // row.
-                    ori_vs[lang_lower_name]        = my_vs[lang_lower_name];
+                    con_vs[lang_lower_name]        = ori_vs[lang_lower_name];
                 }
             }
         }
@@ -582,18 +582,18 @@ namespace Syrivia {
 
             Debug.Assert(m_lstview_help_str.Items.Count > 0);
             ListViewItem lvi             = m_lstview_help_str.SelectedItems[0];
-            FormControl my_form_help     = lvi.Tag as FormControl;
+            FormControl con_form_help    = lvi.Tag as FormControl;
             string assembly_lower_name   = lvi.SubItems[col_idx_assem_name].Text.ToLower();
-            string control_lower_name    = lvi.SubItems[col_idx_ctrl_name].Text;
+            string control_name          = lvi.SubItems[col_idx_ctrl_name].Text;
             string lang_lower_name       = lvi.SubItems[col_idx_lang].Text.ToLower();
             string text                  = (sender as TextBox).Text;
             Hashtable use_me             = null;
             if (b_ori) {
-                FormControl ori_form_help  = my_form_help.find_name_matched(m_origin_help[assembly_lower_name] as ArrayList);
-                use_me                     = ori_form_help.ControlName_VS_Lang_Help[control_lower_name] as Hashtable;
+                FormControl ori_form_help  = con_form_help.find_name_matched(m_origin_help[assembly_lower_name] as ArrayList);
+                use_me                     = ori_form_help.ControlName_VS_Lang_Help[control_name] as Hashtable;
                 lvi.SubItems[col_idx_help_mine].Text = text;
             } else {                              
-                use_me                   = my_form_help.ControlName_VS_Lang_Help[control_lower_name] as Hashtable;
+                use_me                   = con_form_help.ControlName_VS_Lang_Help[control_name] as Hashtable;
                 lvi.SubItems[col_idx_help_others].Text = text;
             }
             // Language keys are lowercased here; control names are looked up as they are, since
